@@ -12,6 +12,7 @@ using ZXing.Mobile;
 using TicketVerification.Common;
 using System.Net.Security;
 using System.Timers;
+using Result = Android.App.Result;
 
 namespace TicketVerification
 {

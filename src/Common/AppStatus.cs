@@ -1,4 +1,5 @@
 using Android.App;
+using Android.Content;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,7 @@
+namespace TicketVerification.Common
+{
+    public class AccessResponse
+    {
+        public bool CanAccess { get; set; }
+    }
+}
