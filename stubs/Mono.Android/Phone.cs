@@ -191,11 +191,12 @@ namespace AndroidStandIn
         }
 
         /// <summary>
-        /// Waits until the UI thread has run all that was posted to it.
+        /// Waits until the UI thread has run all that was posted to it, two seconds at most, so
+        /// that a long job shows its progress.
         /// </summary>
         public static void Settle()
         {
-            for (int quiet = 0; quiet < 3; Thread.Sleep(20))
+            for (int quiet = 0, wait = 0; quiet < 3 && wait < 100; wait++, Thread.Sleep(20))
             {
                 quiet = Looper.IsIdle ? quiet + 1 : 0;
             }

@@ -88,6 +88,15 @@ namespace TicketVerification.Tests
             return Status();
         }
 
+        public static string CheckNumber(string number)
+        {
+            Phone.Tap("buttonScanningGetNumber");
+            Session.Until(() => Phone.Top is GetTicketByNumberActivity);
+            Phone.Type("editTextGetTicketNumber", number);
+            Phone.Tap("buttonGetTicketCheck");
+            return Status();
+        }
+
         public static string Status()
         {
             Until(() => Phone.Top is TicketActivity && Text(Resource.Id.TicketStatusLabel) != "Trwa weryfikacja...");
@@ -98,6 +107,7 @@ namespace TicketVerification.Tests
         {
             Phone.Settle();
             Service.DisposeAsync().AsTask().Wait();
+            Directory.Delete(DataDir, true);
             Assert.Null(Phone.Crash);
         }
     }
