@@ -94,7 +94,7 @@ namespace Device
                 else if (Phone.Scanner != null)
                 {
                     var resolution = Phone.Scanner.Resolution;
-                    text.AppendLine("--- camera " + resolution.Width + "x" + resolution.Height + ", torch " + (Phone.Scanner.IsTorchOn ? "on" : "off") + " ---");
+                    text.AppendLine("--- camera " + resolution.Width + "x" + resolution.Height + ", torch " + (Phone.Scanner.IsTorchOn ? "on" : "off") + ", focused " + Phone.Scanner.FocusCount + "x ---");
                 }
                 else if (top != null)
                 {

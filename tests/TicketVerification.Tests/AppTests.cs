@@ -45,7 +45,7 @@ namespace TicketVerification.Tests
         {
             using (var session = new Session())
             {
-                session.Service.StopAsync().Wait();
+                session.StopService();
                 session.LogIn();
                 Thread.Sleep(500);
                 Assert.IsType<LoginActivity>(Phone.Top);

@@ -99,7 +99,7 @@ namespace TicketVerification.Tests
                 Download();
                 Phone.Tap("OnlyOfflineCheckBox");
                 Close();
-                session.Service.StopAsync().Wait();
+                session.StopService();
                 Assert.Equal("Bilet aktywny", Session.Scan("1001-1-A7K2"));
                 Phone.Tap("NextButton");
                 Assert.Equal("Bilet wykorzystany", Session.Scan("1001-1-A7K2"));

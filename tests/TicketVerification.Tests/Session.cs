@@ -24,14 +24,14 @@ namespace TicketVerification.Tests
         public readonly WebApplication Service;
         public readonly string Url;
 
-        public Session(string dataFile = null, int gate = 1)
+        public Session(string dataFile = null)
         {
             Service = Server.Start(0, dataFile ?? Path.Combine(AppContext.BaseDirectory, "tickets.json"));
             Url = Service.Urls.First() + "/";
             Restart(() =>
             {
                 AppStatus.Instance.WSURL = Url;
-                AppStatus.Instance.GateId = gate;
+                AppStatus.Instance.GateId = 1;
             });
         }
 
@@ -48,6 +48,11 @@ namespace TicketVerification.Tests
             beforeLaunch?.Invoke();
             Phone.Launch();
             Phone.Settle();
+        }
+
+        public void StopService()
+        {
+            Service.StopAsync().GetAwaiter().GetResult();
         }
 
         public static void Until(Func<bool> condition)

@@ -59,7 +59,7 @@ namespace TicketVerification.Tests
         {
             using (var session = LoggedIn())
             {
-                session.Service.StopAsync().Wait();
+                session.StopService();
                 Assert.Equal("Problem z połączeniem z serwerem", Session.Scan("1001-1-A7K2"));
             }
         }
