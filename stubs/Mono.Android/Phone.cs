@@ -82,6 +82,15 @@ namespace AndroidStandIn
             return result;
         }
 
+        public void Invoke(Action work)
+        {
+            Invoke(() =>
+            {
+                work();
+                return true;
+            });
+        }
+
         private void Loop()
         {
             SetSynchronizationContext(this);
@@ -142,7 +151,6 @@ namespace AndroidStandIn
                 Crash = null;
                 Closed = false;
                 ResourceIdManager.UpdateIdValues();
-                return 0;
             });
         }
 
@@ -222,7 +230,7 @@ namespace AndroidStandIn
             {
                 throw new ArgumentException(idName + " has no item " + item);
             }
-            Looper.Invoke(() => { spinner.SetSelection(position); return 0; });
+            Looper.Invoke(() => spinner.SetSelection(position));
         }
 
         /// <summary>
@@ -235,7 +243,7 @@ namespace AndroidStandIn
             {
                 throw new ArgumentException("No dialog has the button " + button);
             }
-            Looper.Invoke(() => { dialog.Press(button); return 0; });
+            Looper.Invoke(() => dialog.Press(button));
         }
 
         /// <summary>
@@ -259,7 +267,6 @@ namespace AndroidStandIn
                 {
                     dialog.Dismiss();
                 }
-                return 0;
             });
         }
 
@@ -273,7 +280,7 @@ namespace AndroidStandIn
             {
                 throw new InvalidOperationException("The camera is not open.");
             }
-            Looper.Invoke(() => { scanner.Read(code); return 0; });
+            Looper.Invoke(() => scanner.Read(code));
         }
 
         private static T Reachable<T>(string idName) where T : View
@@ -304,7 +311,6 @@ namespace AndroidStandIn
                 {
                     s_dialogs.Add(dialog);
                 }
-                return 0;
             });
         }
 

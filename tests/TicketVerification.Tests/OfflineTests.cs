@@ -16,9 +16,7 @@ namespace TicketVerification.Tests
     {
         private static Session InSettings(string dataFile = null)
         {
-            var session = new Session(dataFile);
-            session.LogIn();
-            Session.Until(() => Phone.Top is MainActivity);
+            var session = Session.LoggedIn(dataFile);
             Phone.Tap("buttonSettings");
             Session.Until(() => Phone.Top is SettingsActivity);
             return session;
@@ -53,7 +51,7 @@ namespace TicketVerification.Tests
                 Phone.Tap("OnlyOfflineCheckBox");
                 Phone.Type("GateTextView", "x1");
                 Phone.Tap("DownloadButton");
-                Assert.Equal("Wprowadź poprawny identyfikator bramki.", Phone.Looper.Invoke(() => ((AlertDialog)Phone.Dialogs[0]).Message));
+                Assert.Equal("Wprowadź poprawny identyfikator bramki.", Session.DialogMessage());
                 Phone.Press("OK");
                 Close();
                 Phone.Tap("buttonSettings");

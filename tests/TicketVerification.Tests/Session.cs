@@ -69,6 +69,19 @@ namespace TicketVerification.Tests
             return Phone.Looper.Invoke(() => Phone.Screen.FindViewById<TextView>(id).Text);
         }
 
+        public static Session LoggedIn(string dataFile = null)
+        {
+            var session = new Session(dataFile);
+            session.LogIn();
+            Until(() => Phone.Top is MainActivity);
+            return session;
+        }
+
+        public static string DialogMessage()
+        {
+            return Phone.Looper.Invoke(() => ((Android.App.AlertDialog)Phone.Dialogs[0]).Message);
+        }
+
         public void LogIn(string password = "bramka1", bool keep = false)
         {
             Phone.Type("editTextLogin", "kontroler");

@@ -1,4 +1,3 @@
-using Android.App;
 using AndroidStandIn;
 using Xunit;
 
@@ -6,14 +5,6 @@ namespace TicketVerification.Tests
 {
     public class TicketTests
     {
-        private static Session LoggedIn()
-        {
-            var session = new Session();
-            session.LogIn();
-            Session.Until(() => Phone.Top is MainActivity);
-            return session;
-        }
-
         private static void Next()
         {
             Phone.Tap("NextButton");
@@ -23,7 +14,7 @@ namespace TicketVerification.Tests
         [Fact]
         public void ScanShowsTheTicketMarksItUsedAndScansAgain()
         {
-            using (LoggedIn())
+            using (Session.LoggedIn())
             {
                 Phone.Tap("buttonScan");
                 Phone.Tap("buttonScanningTorch");
@@ -48,7 +39,7 @@ namespace TicketVerification.Tests
         [InlineData("2001-6-F6W3", "Nie odnaleziono biletu lub brak uprawnień")]
         public void ScanShowsWhatTheServiceAnswers(string code, string status)
         {
-            using (LoggedIn())
+            using (Session.LoggedIn())
             {
                 Assert.Equal(status, Session.Scan(code));
             }
@@ -57,7 +48,7 @@ namespace TicketVerification.Tests
         [Fact]
         public void ScanWithTheServiceStoppedShowsAConnectionProblem()
         {
-            using (var session = LoggedIn())
+            using (var session = Session.LoggedIn())
             {
                 session.StopService();
                 Assert.Equal("Problem z połączeniem z serwerem", Session.Scan("1001-1-A7K2"));
@@ -67,12 +58,12 @@ namespace TicketVerification.Tests
         [Fact]
         public void TypedNumberShowsTheTicketAndValidatesIt()
         {
-            using (LoggedIn())
+            using (Session.LoggedIn())
             {
                 Phone.Tap("buttonScanningGetNumber");
                 Session.Until(() => Phone.Top is GetTicketByNumberActivity);
                 Phone.Tap("buttonGetTicketCheck");
-                Assert.Equal("Wprowadź poprawny numer.", Phone.Looper.Invoke(() => ((AlertDialog)Phone.Dialogs[0]).Message));
+                Assert.Equal("Wprowadź poprawny numer.", Session.DialogMessage());
                 Phone.Press("OK");
                 Phone.Tap("buttonGetTicketClose");
                 Session.Until(() => Phone.Top is MainActivity);
