@@ -132,6 +132,7 @@ namespace TicketVerification
             m_getNumberButton = this.FindViewById<Button>(Resource.Id.buttonScanningGetNumber);
             m_getNumberButton.Click += M_getNumberButton_Click;
 
+            m_autoFocusTimer.Elapsed -= M_autoFocusTimer_Elapsed;
             m_autoFocusTimer.Elapsed += M_autoFocusTimer_Elapsed; ;
 
 

@@ -80,7 +80,7 @@ namespace TicketVerification
 		/// <summary>
 		/// The body goes through RunOnUiThread, so database inserts and the next request both
 		/// happen on the UI thread. Any error or null result ends the download, which stops the
-		/// polling loop and hides the dialog.
+		/// polling loop and closes the dialog, and tells the user that the download failed.
 		/// </summary>
 		private void M_api_GetTicketsCompleted(Common.TicketsResult tickets, Exception error)
 		{
@@ -89,6 +89,12 @@ namespace TicketVerification
 				if(error != null ||tickets == null)
 				{
 					m_canceledDownload = true;
+					Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this);
+					alert.SetTitle("Problem");
+					alert.SetMessage("Problem z pobraniem bazy lokalnej.");
+					alert.SetPositiveButton("OK", (senderAlert, args) => {
+					});
+					alert.Show();
 					return;
 				}
 				foreach (var entry in tickets.tickets)
@@ -163,7 +169,7 @@ namespace TicketVerification
 
 						RunOnUiThread(() =>
 						{
-							progressDialog.Hide();
+							progressDialog.Dismiss();
 						});
 					})).Start();
 

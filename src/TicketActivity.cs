@@ -88,9 +88,11 @@ namespace TicketVerification
         protected override void OnStart()
         {
             base.OnStart();
+            if (m_created)
+                return;
+            m_created = true;
             if(!String.IsNullOrWhiteSpace(m_code))
             {
-                m_created = true;
                 if(!AppStatus.Instance.OnlyOffline)
                 {
                     m_api.VerifyAync(m_code, AppStatus.Instance.GateId);

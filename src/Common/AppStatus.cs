@@ -15,6 +15,7 @@ namespace TicketVerification.Common
         private static volatile AppStatus m_instance;
         private static object m_syncRoot = new Object();
         private Mt7Credential m_credential;
+        private ToneGenerator m_toneGenerator;
         private static readonly string m_appName = "Kasowarka DRANENIA.EU";
 
         List<CameraResolution> m_camResList = new List<CameraResolution>();
@@ -161,8 +162,9 @@ namespace TicketVerification.Common
         {
             try
             {
-                var viewTone = new ToneGenerator(Stream.Alarm, 100);
-                viewTone.StartTone(tone, 200);
+                if (m_toneGenerator == null)
+                    m_toneGenerator = new ToneGenerator(Stream.Alarm, 100);
+                m_toneGenerator.StartTone(tone, 200);
             }
             catch
             {

@@ -46,7 +46,7 @@ namespace TicketVerification.Common
         {
             try
             {
-                new SQLiteAsyncConnection(m_path, true);
+                new SQLiteConnection(m_path, SQLiteOpenFlags.ReadWrite, true).Close();
                 return true;
             }
             catch 
@@ -89,14 +89,17 @@ namespace TicketVerification.Common
 
         public void InsertTicket(LocalTicket t)
         {
+            SQLiteConnection conn = null;
             try
             {
-                var conn = new SQLiteConnection(m_path, true);
+                conn = new SQLiteConnection(m_path, true);
                 conn.Insert(t);
                 conn.Close();
             }
             catch (SQLiteException ex)
             {
+                if (conn != null)
+                    conn.Close();
                 throw new ApplicationException(ex.Message, ex);
             }
         }
@@ -141,11 +144,12 @@ namespace TicketVerification.Common
             SQLiteConnection conn = null;
             try
             {
-                conn = new SQLiteConnection(m_path, true);
+                conn = new SQLiteConnection(m_path, SQLiteOpenFlags.ReadWrite, true);
                 Ticket result = new Ticket();
                 var t = conn.Find<LocalTicket>(code);
                 if(t == null)
                 {
+                    conn.Close();
                     return null;
                 }
 
@@ -197,11 +201,12 @@ namespace TicketVerification.Common
             SQLiteConnection conn = null;
             try
             {
-                conn = new SQLiteConnection(m_path, true);
+                conn = new SQLiteConnection(m_path, SQLiteOpenFlags.ReadWrite, true);
                 Ticket result = new Ticket();
                 var t = (from s in conn.Table<LocalTicket>() where s.OtId.Equals(id) select s).FirstOrDefault();
                 if (t == null)
                 {
+                    conn.Close();
                     return null;
                 }
 

@@ -17,7 +17,7 @@ namespace Device
 {
     public static class Program
     {
-        private const string Help = "Commands: tap <id> | type <id> <text> | select <id> <item> | press <dialog button> | back | camera <code> | quit; an empty line shows the screen again.";
+        private const string Help = "Commands: tap <id> | type <id> <text> | select <id> <item> | press <dialog button> | back | screen (off and on) | camera <code> | quit; an empty line shows the screen again.";
         private static int s_shownEvents;
 
         public static void Main(string[] args)
@@ -56,6 +56,9 @@ namespace Device
                             break;
                         case "back":
                             Phone.Back();
+                            break;
+                        case "screen":
+                            Phone.ScreenOffAndOn();
                             break;
                         case "camera":
                             Phone.HoldCode(rest);

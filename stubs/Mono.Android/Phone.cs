@@ -271,6 +271,14 @@ namespace AndroidStandIn
         }
 
         /// <summary>
+        /// The power key, twice: the screen goes off and on, and the activity on top starts again.
+        /// </summary>
+        public static void ScreenOffAndOn()
+        {
+            Looper.Invoke(() => Top?.OnStart());
+        }
+
+        /// <summary>
         /// Holds a code in front of the camera; the open scan reads it.
         /// </summary>
         public static void HoldCode(string code)

@@ -90,6 +90,18 @@ namespace TicketVerification.Tests
         }
 
         [Fact]
+        public void DownloadWithTheServiceStoppedSaysItFailed()
+        {
+            using (var session = InSettings())
+            {
+                session.StopService();
+                Phone.Tap("DownloadButton");
+                Session.Until(() => Phone.Dialogs.Count == 1 && !(Phone.Dialogs[0] is ProgressDialog));
+                Assert.Equal("Problem z pobraniem bazy lokalnej.", Session.DialogMessage());
+            }
+        }
+
+        [Fact]
         public void OnlyOfflineChecksScannedCodesAndTypedNumbersInTheLocalBase()
         {
             using (var session = InSettings())

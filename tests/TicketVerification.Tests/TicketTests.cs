@@ -1,3 +1,5 @@
+using System.IO;
+using System.Threading;
 using AndroidStandIn;
 using Xunit;
 
@@ -14,7 +16,7 @@ namespace TicketVerification.Tests
         [Fact]
         public void ScanShowsTheTicketMarksItUsedAndScansAgain()
         {
-            using (Session.LoggedIn())
+            using (var session = Session.LoggedIn())
             {
                 Phone.Tap("buttonScan");
                 Phone.Tap("buttonScanningTorch");
@@ -24,12 +26,16 @@ namespace TicketVerification.Tests
                 Assert.Equal("2025-06-01", Session.Text(Resource.Id.DateDetailtLabel));
                 Assert.Equal("10:00", Session.Text(Resource.Id.TimeDetailtLabel));
                 Assert.Equal("52.50", Session.Text(Resource.Id.PriceDetailLabel));
+                Phone.ScreenOffAndOn();
+                Thread.Sleep(500);
+                Assert.Equal("Bilet aktywny", Session.Status());
                 Next();
                 Assert.Equal("Bilet wykorzystany", Session.Scan("1001-1-A7K2"));
                 Assert.Equal("kontroler", Session.Text(Resource.Id.UsedByNameDetailLabel));
                 Next();
                 Phone.Back();
                 Session.Until(() => Phone.Events.Contains("toast (Short): Skanowanie przerwane!"));
+                Assert.False(File.Exists(Path.Combine(session.DataDir, "storage", "Download", "dranenia", "dranenia.db")));
             }
         }
 
@@ -69,6 +75,9 @@ namespace TicketVerification.Tests
                 Session.Until(() => Phone.Top is MainActivity);
                 Assert.Equal("Bilet aktywny", Session.CheckNumber("2"));
                 Assert.Equal("Skasuj bilet", Session.Text(Resource.Id.NextButton));
+                Phone.ScreenOffAndOn();
+                Thread.Sleep(500);
+                Assert.IsType<TicketActivity>(Phone.Top);
                 Phone.Tap("NextButton");
                 Session.Until(() => Phone.Top is MainActivity);
                 Assert.Contains("toast (Long): Bilet został skasowany", Phone.Events);
