@@ -120,7 +120,7 @@ namespace TicketVerification
 
 				// The offset is computed before the increment. With m_offsetPage at 1, the request
 				// uses 100, and the counter moves to 2 for the following page.
-				m_api.GetTicketsAync(Common.AppStatus.Instance.GateId, m_pageSize, m_pageSize * m_offsetPage);
+				m_api.GetTicketsAsync(Common.AppStatus.Instance.GateId, m_pageSize, m_pageSize * m_offsetPage);
 				m_offsetPage++;
 			});
 		}
@@ -140,7 +140,7 @@ namespace TicketVerification
 					// The database is created before the first request, so the first page's
 					// inserts have a target.
 					Common.LocalDataManager.Instance.CreateDatabase();
-					m_api.GetTicketsAync(Common.AppStatus.Instance.GateId, m_pageSize, 0);
+					m_api.GetTicketsAsync(Common.AppStatus.Instance.GateId, m_pageSize, 0);
 					var progressDialog = ProgressDialog.Show(this, "Proszę czekać...", "Pobieranie bazy...", true);
 					// Cleared only after the first request is issued. The completion handler posts
 					// its work to the UI thread, and this method is already on that thread, so a

@@ -95,7 +95,7 @@ namespace TicketVerification
             {
                 if(!AppStatus.Instance.OnlyOffline)
                 {
-                    m_api.VerifyAync(m_code, AppStatus.Instance.GateId);
+                    m_api.VerifyAsync(m_code, AppStatus.Instance.GateId);
                     try
                     {
                         LocalDataManager.Instance.CheckTicket(m_code);
@@ -122,7 +122,7 @@ namespace TicketVerification
             {
                 if (!AppStatus.Instance.OnlyOffline)
                 {
-                    m_api.GetTicketAync(m_number, AppStatus.Instance.GateId);
+                    m_api.GetTicketAsync(m_number, AppStatus.Instance.GateId);
                 }else
                 {
                     try
@@ -237,7 +237,7 @@ namespace TicketVerification
             {
                 if (!AppStatus.Instance.OnlyOffline)
                 {
-                    m_api.VerifyAync(m_code, AppStatus.Instance.GateId);
+                    m_api.VerifyAsync(m_code, AppStatus.Instance.GateId);
 
                     try
                     {

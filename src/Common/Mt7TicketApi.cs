@@ -83,7 +83,7 @@ namespace TicketVerification.Common
             });
         }
 
-        public void VerifyAync(string code, int gate)
+        public void VerifyAsync(string code, int gate)
         {
             
             var request = new RestRequest();
@@ -109,7 +109,7 @@ namespace TicketVerification.Common
             });
         }
 
-        public void GetTicketAync(string number, int gate)
+        public void GetTicketAsync(string number, int gate)
         {
 
             var request = new RestRequest();
@@ -135,7 +135,7 @@ namespace TicketVerification.Common
             });
         }
 
-        public void GetTicketsAync(int gate, int limit, int offset)
+        public void GetTicketsAsync(int gate, int limit, int offset)
         {
 
             var request = new RestRequest();
