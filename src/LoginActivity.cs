@@ -58,16 +58,16 @@ namespace TicketVerification
             m_loginText.RequestFocus();
         }
 
-        private void Api_CheckAsyncCompleted(AccessResponse arg1, Exception arg2)
+        private void Api_CheckAsyncCompleted(AccessResponse response, Exception error)
         {
             // A failed call or a missing response counts as a refused login. The credential is
             // dropped and this screen stays open.
-            if (arg2 != null || arg1 == null)
+            if (error != null || response == null)
             {
                 m_credential = null;
                 return;
             }
-            if (arg1.CanAccess)
+            if (response.CanAccess)
             {
                 // The credential is stored only after the service grants access, together with the
                 // keep-logged checkbox state.

@@ -195,7 +195,7 @@ namespace TicketVerification
                 return null;
             };
 
-            scanButton.Click += (a, c) =>
+            scanButton.Click += (sender, e) =>
             {
                 StartScan();
             };

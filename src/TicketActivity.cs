@@ -261,9 +261,9 @@ namespace TicketVerification
 
                 return;
             }
-            var result2 = new Intent();
-            result2.PutExtra("result", -1);
-            SetResult(Result.Ok, result2);
+            var result = new Intent();
+            result.PutExtra("result", -1);
+            SetResult(Result.Ok, result);
             Finish();
         }
 

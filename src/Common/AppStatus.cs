@@ -93,10 +93,10 @@ namespace TicketVerification.Common
             var account = AccountStore.Create().FindAccountsForService(m_appName).FirstOrDefault();
             if (account != null)
             {
-                string possword = account.Properties["Password"];
-                if (String.IsNullOrWhiteSpace(possword))
+                string password = account.Properties["Password"];
+                if (String.IsNullOrWhiteSpace(password))
                     return null;
-                m_credential = new Mt7Credential(account.Username, possword);
+                m_credential = new Mt7Credential(account.Username, password);
                 return m_credential;
             }
             return null;

@@ -13,7 +13,7 @@ namespace TicketVerification.Common
     public class Mt7TicketApi
     {
         private string BaseUrl;
-        private readonly string _accountSid;
+        private readonly string _userName;
         private readonly string _secretKey;
         public event Action<Ticket, Exception> VerifyCompleted;
         public event Action<Ticket, Exception> GetTicketCompleted;
@@ -23,7 +23,7 @@ namespace TicketVerification.Common
         public Mt7TicketApi(string url, Mt7Credential credential)
         {
             BaseUrl = url;
-            _accountSid = credential.getUser();
+            _userName = credential.getUser();
             _secretKey = credential.getSecretKey();
 
         }
@@ -32,8 +32,8 @@ namespace TicketVerification.Common
         {
             var client = new RestClient();
             client.BaseUrl = new Uri(BaseUrl);
-            client.Authenticator = new HttpBasicAuthenticator(_accountSid, _secretKey);
-            request.AddParameter("AccountSid", _accountSid, ParameterType.UrlSegment);
+            client.Authenticator = new HttpBasicAuthenticator(_userName, _secretKey);
+            request.AddParameter("AccountSid", _userName, ParameterType.UrlSegment);
 
             IRestResponse<T> response = client.Execute<T>(request);
             if (response.ErrorException != null)
@@ -48,8 +48,8 @@ namespace TicketVerification.Common
         {
             var client = new RestClient();
             client.BaseUrl = new Uri(BaseUrl);
-            client.Authenticator = new HttpBasicAuthenticator(_accountSid, _secretKey);
-            request.AddParameter("AccountSid", _accountSid, ParameterType.UrlSegment);
+            client.Authenticator = new HttpBasicAuthenticator(_userName, _secretKey);
+            request.AddParameter("AccountSid", _userName, ParameterType.UrlSegment);
 
 
             return client.ExecuteAsync(request, callback);
