@@ -64,7 +64,7 @@ namespace TicketVerification
             var intent = new Intent();
             // The close path reports Canceled, so the caller ignores the result and no ticket
             // check starts.
-            intent.PutExtra("result", 0);
+            intent.PutExtra("result", (int)Result.Canceled);
             SetResult(Result.Canceled, intent);
             Finish();
         }

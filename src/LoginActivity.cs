@@ -75,7 +75,7 @@ namespace TicketVerification
                 var intent = new Intent();
                 // Ok makes MainActivity build the scanning screen. Leaving this screen any other
                 // way returns Canceled, and MainActivity then finishes.
-                intent.PutExtra("result", -1);
+                intent.PutExtra("result", (int)Result.Ok);
                 SetResult(Result.Ok, intent);
                 Finish();
             }

@@ -80,7 +80,7 @@ namespace TicketVerification
             if (String.IsNullOrWhiteSpace(m_number))
                 return;
             Intent result = new Intent();
-            result.PutExtra("result", -1);
+            result.PutExtra("result", (int)Result.Ok);
             SetResult(Result.Ok, result);
             Finish();
         }
@@ -228,7 +228,7 @@ namespace TicketVerification
             if (String.IsNullOrWhiteSpace(m_number))
             {
                 var res = new Intent();
-                res.PutExtra("result", -1);
+                res.PutExtra("result", (int)Result.Ok);
                 SetResult(Result.Ok, res);
                 Finish();
                 return;
@@ -262,7 +262,7 @@ namespace TicketVerification
                 return;
             }
             var result = new Intent();
-            result.PutExtra("result", -1);
+            result.PutExtra("result", (int)Result.Ok);
             SetResult(Result.Ok, result);
             Finish();
         }
