@@ -133,7 +133,7 @@ namespace TicketVerification
             m_getNumberButton.Click += M_getNumberButton_Click;
 
             m_autoFocusTimer.Elapsed -= M_autoFocusTimer_Elapsed;
-            m_autoFocusTimer.Elapsed += M_autoFocusTimer_Elapsed; ;
+            m_autoFocusTimer.Elapsed += M_autoFocusTimer_Elapsed;
 
 
             Button scanButton = this.FindViewById<Button>(Resource.Id.buttonScan);
@@ -269,7 +269,6 @@ namespace TicketVerification
 
         void HandleScanResult(ZXing.Result result)
         {
-            string msg = "";
             // The timer is stopped for every outcome, including an aborted scan, so refocusing
             // ends when the scanner closes.
             m_autoFocusTimer.Stop();
@@ -286,9 +285,8 @@ namespace TicketVerification
             }
             else
             {
-                msg = "Skanowanie przerwane!";
                 RunOnUiThread(() => {
-                    Toast.MakeText(this, msg, ToastLength.Short).Show();
+                    Toast.MakeText(this, "Skanowanie przerwane!", ToastLength.Short).Show();
                 });
             }
         }

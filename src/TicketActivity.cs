@@ -65,7 +65,7 @@ namespace TicketVerification
             m_tableDetail.Click += M_screenLayout_Click;
             m_nextButton.Click += M_nextButton_Click;
             m_closeButton.Click += M_closeButton_Click;
-            m_api = new Mt7TicketApi(TicketVerification.Common.AppStatus.Instance.WSURL, AppStatus.Instance.GetCredential());
+            m_api = new Mt7TicketApi(AppStatus.Instance.WSURL, AppStatus.Instance.GetCredential());
             m_api.VerifyCompleted += Api_VerifyCompleted;
             m_api.GetTicketCompleted += Api_GetTicketCompleted;
             if (!m_created)

@@ -11,7 +11,6 @@ namespace TicketVerification.Common
     {
         private static volatile LocalDataManager m_instance;
         private static object m_syncRoot = new Object();
-        static int i = 1;
 
         private string m_path;
         private LocalDataManager(string path)
