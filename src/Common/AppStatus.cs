@@ -131,7 +131,7 @@ namespace TicketVerification.Common
             get
             {
 
-                return Application.Context.GetSharedPreferences(m_appName, FileCreationMode.Private).GetString("WSURL", "https+://tickets.example/ws");
+                return Application.Context.GetSharedPreferences(m_appName, FileCreationMode.Private).GetString("WSURL", "https://tickets.example/ws");
             }
         }
 
